@@ -1,0 +1,12 @@
+namespace Alsazo.TCP
+{
+	/// <summary>
+	/// Numeric values start at zero and follow declaration order.
+	/// </summary>
+	internal enum DeviceStatus
+	{
+		Added = 0,
+		Removed,
+		Updated
+	}
+}
