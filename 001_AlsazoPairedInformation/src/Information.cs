@@ -12,7 +12,6 @@ using Crestron.RAD.DeviceTypes.ExtensionDevice;
 
 using Crestron.SimplSharp.CrestronSockets;
 using Crestron.SimplSharp;
-using Crestron.RAD.Common.ExtensionMethods;
 using System.IO.Ports;
 using Newtonsoft.Json;
 

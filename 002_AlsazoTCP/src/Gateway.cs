@@ -20,6 +20,17 @@ namespace Alsazo.TCP
 {
     public class Gateway : AGateway, ITcp
     {
+        public void Initialize(IPAddress ipAddress, int port)
+        {
+            var transport = new GatewayTransport { EnableLogging = EnableLogging };
+            transport.Initialize(ipAddress, port);
+            ConnectionTransport = transport;
+            Port = port;
+
+            Protocol = new GatewayProtocol(ConnectionTransport, Id) { EnableLogging = EnableLogging };
+            Protocol.Initialize(DriverData);
+        }
+
         /// <summary>
         /// Base connect runs first, then the protocol subscribes to the factory and sends
         /// discovery. A Protocol that is not a GatewayProtocol gives a null, and the resulting
