@@ -25,7 +25,7 @@ namespace Alsazo.Tests
         {
             Start(password: "wrong");
 
-            Until(() => Output.ToString().Contains("Login refused"));
+            Until(() => Logged().Contains("Login refused"));
             Until(() => Strip.Received.Count == 2);
             System.Threading.Thread.Sleep(300);
             Assert.Empty(Devices);

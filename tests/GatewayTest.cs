@@ -21,14 +21,24 @@ namespace Alsazo.Tests
     /// </summary>
     public abstract class GatewayTest : IDisposable
     {
-        protected readonly StringWriter Output = new StringWriter();
+        private readonly StringWriter _output = new StringWriter();
+        private readonly TextWriter _console;
         protected readonly ConcurrentDictionary<string, AExtensionDevice> Devices = new ConcurrentDictionary<string, AExtensionDevice>();
         protected Strip Strip;
         protected Gateway Gateway;
 
         protected GatewayTest()
         {
-            Console.SetOut(TextWriter.Synchronized(Output));
+            _console = TextWriter.Synchronized(_output);
+            Console.SetOut(_console);
+        }
+
+        /// <summary>
+        /// What the driver and the stand-ins wrote to the console.
+        /// </summary>
+        protected string Logged()
+        {
+            lock (_console) return _output.ToString();
         }
 
         protected void Start(string model = "WB-800-IPVM-6", string password = "secret", bool logging = false)
@@ -53,7 +63,7 @@ namespace Alsazo.Tests
             var clock = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(clock.ElapsedMilliseconds < 5000, "timed out; the log:\n" + Output);
+                Assert.True(clock.ElapsedMilliseconds < 5000, "timed out; the log:\n" + Logged());
                 Thread.Sleep(20);
             }
         }

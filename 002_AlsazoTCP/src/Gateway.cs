@@ -378,6 +378,7 @@ namespace Alsazo.TCP
                     Int32.TryParse(powerData[3], out safe);
 
                     Status.PowerSafe = safe == 1;
+                    _informationDevice.UpdateStatus(JsonConvert.SerializeObject(Status));
                     break;
                 case ("?OutletPowerStatus"):
                     Log($"Got OutletPowerStatus: {param}");
@@ -643,9 +644,9 @@ namespace Alsazo.TCP
                     var id2 = $"outlet_{i}_off";
                     var rst = $"outlet_{i}_reset";
 
-                    this.AddCustomCommand(id1, id1, null);
-                    this.AddCustomCommand(id2, id2, null);
-                    this.AddCustomCommand(rst, rst, null);
+                    this.AddCustomCommand(id1, $"!OutletSet={i},ON", null);
+                    this.AddCustomCommand(id2, $"!OutletSet={i},OFF", null);
+                    this.AddCustomCommand(rst, $"!OutletSet={i},RESET", null);
                 }
             }
             catch (Exception e)
