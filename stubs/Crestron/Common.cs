@@ -108,17 +108,15 @@ namespace Crestron.RAD.Common.Attributes.Programming
 namespace Crestron.RAD.Common.BasicDriver
 {
     /// <summary>
-    /// A command to send: its name, and Command, the text that goes to the transport.
+    /// A named command; Command is the text that goes to the transport.
     /// </summary>
     public class CommandSet
     {
-        public string Name { get; private set; }
         public string Command { get; private set; }
         public object[] Parameters { get; set; }
 
         public CommandSet(string name, string command, CommonCommandGroupType commandGroup)
         {
-            Name = name;
             Command = command;
         }
     }

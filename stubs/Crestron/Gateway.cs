@@ -19,21 +19,13 @@ namespace Crestron.RAD.DeviceTypes.Gateway
     {
         public string Id { get; private set; }
         public string Name { get; private set; }
-        public string Description { get; private set; }
-        public string Manufacturer { get; private set; }
-        public string Model { get; private set; }
         public string DeviceType { get; private set; }
-        public string DeviceSubtype { get; private set; }
 
         public GatewayPairedDeviceInformation(string id, string name, string description, string manufacturer, string model, string deviceType, string deviceSubtype)
         {
             Id = id;
             Name = name;
-            Description = description;
-            Manufacturer = manufacturer;
-            Model = model;
             DeviceType = deviceType;
-            DeviceSubtype = deviceSubtype;
         }
     }
 
