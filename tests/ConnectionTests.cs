@@ -32,7 +32,7 @@ namespace Alsazo.Tests
         }
 
         [Fact]
-        public void DisconnectTakesEveryOutletOffline()
+        public void DisconnectTakesEveryOutletOfflineAndConnectLogsInAgain()
         {
             StartDiscovered();
             var outlets = new[] { Outlet(1), Outlet(2), Outlet(3) };
@@ -41,6 +41,13 @@ namespace Alsazo.Tests
             Gateway.Disconnect();
 
             Assert.All(outlets, o => Assert.False(o.Connected));
+
+            Gateway.Connect();
+
+            Until(() => Strip.Received.Count(r => r == "?OutletName") == 2);
+            Assert.All(outlets, o => Assert.True(o.Connected));
+            Outlet(2).TurnOn();
+            Until(() => Strip.IsOn(2));
         }
     }
 }

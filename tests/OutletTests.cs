@@ -71,6 +71,13 @@ namespace Alsazo.Tests
 
             Until(() => Strip.Received.Count(r => r == "?OutletStatus") >= 3 && Strip.Received.Contains("?OutletPowerStatus=2"));
             Until(() => Equals(Value("outlet_1", "powerWatts"), 60) && Equals(Value("outlet_3", "powerWatts"), 180));
+
+            // A poll time of 0 is raised to 250 ms: after the first round, the polling goes on.
+            Gateway.SetUserAttribute("pollTime", 0);
+            Thread.Sleep(500);
+            var polled = Strip.Received.Count(r => r == "?OutletStatus");
+            Strip.Switch(3, "OFF");
+            Until(() => Equals(Value("outlet_3", "powerWatts"), 0) && Strip.Received.Count(r => r == "?OutletStatus") > polled);
         }
 
         [Fact]

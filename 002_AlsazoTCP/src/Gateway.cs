@@ -187,13 +187,14 @@ namespace Alsazo.TCP
 
             // The first tick is delayed by one and a half periods, then repeats every period. For
             // 20000 the first tick comes at 30000 ms, then every 20000. A ushort tops out at
-            // 65535, so d stays well inside int.
+            // 65535, so d stays well inside int. Periods under 250 ms are raised to 250, as in the
+            // outlets, so a zero cannot stop the polling.
             if (attributeId == "pollTime")
             {
                 PollTime = attributeValue;
 
                 var d = (int)attributeValue + ((int)attributeValue / 2);
-                var p = (ushort)attributeValue;
+                var p = attributeValue >= 250 ? attributeValue : (ushort)250;
 
                 if (_powerStateTimer != null)
                     _powerStateTimer.Reset(d, p);
@@ -460,6 +461,8 @@ namespace Alsazo.TCP
         {
             try
             {
+                GatewayDeviceFactory.Command -= OnCommand;
+
                 // The poll timer is stopped before the devices it would query are disposed.
                 if (_powerStateTimer != null)
                     _powerStateTimer.Dispose();
@@ -525,6 +528,8 @@ namespace Alsazo.TCP
             Log("AddInformationWidget");
             // Status is serialized as it stands at this moment.
             var info = JsonConvert.SerializeObject(Status, Formatting.Indented);
+            if (_informationDevice != null)
+                _informationDevice.Dispose();
             _informationDevice = new Information("0", info);
 
             _informationDevice.SetConnectionStatus(IsConnected);
@@ -538,8 +543,8 @@ namespace Alsazo.TCP
         {
             pairedDevice.SetConnectionStatus(IsConnected);
 
-            // A duplicate Id keeps the first instance, so SendCommandEvent is hooked only once per
-            // outlet.
+            // A duplicate Id keeps the first instance and disposes the new one, so SendCommandEvent is
+            // hooked only once per outlet and the new one's timer does not run on.
             if (!_pairedDevices.ContainsKey(pairedDevice.Id))
             {
                 var pairedInfo = new GatewayPairedDeviceInformation(pairedDevice.Id, pairedDevice.Name, pairedDevice.Description, pairedDevice.Manufacturer, pairedDevice.Model, pairedDevice.DeviceType, pairedDevice.DeviceSubtype);
@@ -550,6 +555,8 @@ namespace Alsazo.TCP
 
                 pairedDevice.SendCommandEvent += OnSendCommand;
             }
+            else
+                pairedDevice.Dispose();
         }
 
         public void OnSendCommand(object sender, CommandEventArgs e)
@@ -621,6 +628,7 @@ namespace Alsazo.TCP
                 pairedDevice.StopTimer();
 
                 RemovePairedDevice(pairedDevice.Id);
+                _pairedDevices.Remove(pairedDevice.Id);
             }
         }
 

@@ -43,20 +43,22 @@ namespace Alsazo.TCP
 
         public override void Start()
 		{
-			// The client is built only once, so a later Start reuses the existing client.
+			// The client is built on the first Start and after each Stop; a second Start without a
+			// Stop reuses the existing client.
 			if (_tcpClient == null)
             {
 				_tcpClient = new TCPClient(_host.ToString(), _port, 1024);
-				if (_tcpClient.ConnectToServer() == SocketErrorCodes.SOCKET_NOT_CONNECTED)
+				Connected = _tcpClient.ConnectToServer() == SocketErrorCodes.SOCKET_OK;
+				if (!Connected)
 				{
 					Log("Socket not connected, check ip, port, username, password or power cycle device");
 				}
 				_tcpClient.ReceiveDataAsync(TCPCallback);
             }
 
-			// Reports the link as open even when the connect attempt failed.
+			// Reports whether the connect attempt succeeded.
 			if (ConnectionChanged != null)
-				ConnectionChanged(true);
+				ConnectionChanged(Connected);
         }
 
 		public override void Stop()
@@ -65,6 +67,8 @@ namespace Alsazo.TCP
 				Log("Alsazo Transport Stop");
 			if (_tcpClient != null)
 				_tcpClient.Dispose();
+			_tcpClient = null;
+			Connected = false;
 			if (ConnectionChanged != null)
 				ConnectionChanged(false);
 		}
@@ -75,29 +79,33 @@ namespace Alsazo.TCP
 				Log(string.Format("Queueing Command: {0}", Command));
 			// Empty commands are not queued, yet SendQueue still runs.
 			if (Command.Length > 0)
-				CommandQueue.Enqueue(Command);
+				lock (CommandQueue)
+					CommandQueue.Enqueue(Command);
 			SendQueue();
 		}
 
 		private void SendQueue()
 		{
-			if (CommandQueue.Count == 0)
-				return;
-			try
+			// The caller's thread and the receive callback both use the queue, one at a time.
+			lock (CommandQueue)
 			{
-				// Only one command leaves per call; the rest go out as replies arrive.
-				string send = CommandQueue.Dequeue() + "\n";
-				if (EnableLogging)
-					Log(string.Format("Sending Command: {0}", send));
-				_tcpClient.SendData(Encoding.ASCII.GetBytes(send), send.Length);
-				_tcpClient.ReceiveDataAsync(TCPCallback);
+				if (CommandQueue.Count == 0)
+					return;
+				try
+				{
+					// Only one command leaves per call; the rest go out as replies arrive.
+					string send = CommandQueue.Dequeue() + "\n";
+					if (EnableLogging)
+						Log(string.Format("Sending Command: {0}", send));
+					_tcpClient.SendData(Encoding.ASCII.GetBytes(send), send.Length);
+					_tcpClient.ReceiveDataAsync(TCPCallback);
+				}
+				catch (Exception ex)
+				{
+					ErrorLog.Error("SEND_COMMAND_ERR: {0}", ex.Message);
+					ErrorLog.Error("SEND_COMMAND_STACK: {0}", ex.StackTrace);
+				}
 			}
-			catch (Exception ex)
-			{
-				ErrorLog.Error("SEND_COMMAND_ERR: {0}", ex.Message);
-				ErrorLog.Error("SEND_COMMAND_STACK: {0}", ex.StackTrace);
-			}
-
 		}
 
 		// TCP callback
@@ -131,8 +139,9 @@ namespace Alsazo.TCP
 				}
 			}
 
-			// Re-arms the receive and sends the next queued command after each reply or close.
-			_tcpClient.ReceiveDataAsync(TCPCallback);
+			// Re-arms the receive on the client that called back, and sends the next queued command
+			// after each reply or close.
+			tcpClient.ReceiveDataAsync(TCPCallback);
 			SendQueue();
 		}
 

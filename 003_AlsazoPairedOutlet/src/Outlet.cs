@@ -288,10 +288,9 @@ namespace Alsazo.Paired.Outlet
 
             try
             {
-                _time = pollTime;
+                _time = pollTime >= 250 ? pollTime : 250;
 
-                // Same stagger as the constructor, but the 250 ms floor is not applied here, so a
-                // pollTime of 0 gives a due time and period of 0.
+                // Same stagger and the same 250 ms floor as the constructor.
                 int time = _time + ((int)_time * outletNumer);
                 int totalTime = _time * (totalOutlets + 1);
 
