@@ -30,7 +30,7 @@ namespace Alsazo.Paired.Information
 		/// Keys must match the property names the UI definition binds to; the casts below assume
 		/// each key was created with the matching value type.
 		/// </summary>
-		private readonly Dictionary<string, Crestron.RAD.Common.Interfaces.ExtensionDevice.IPropertyValue> _properties = new Dictionary<string, IPropertyValue>();
+		private readonly Dictionary<string, IPropertyValue> _properties = new Dictionary<string, IPropertyValue>();
 
 		private readonly string _uiName = "InfoDefinition.xml";
 
@@ -48,27 +48,27 @@ namespace Alsazo.Paired.Information
 			{
 				// create properties
 
-				_properties["titleState"] = (IPropertyValue)CreateProperty<string>(new PropertyDefinition("titleState", "titleState", DevicePropertyType.String));
-				_properties["deviceIcon"] = (IPropertyValue)CreateProperty<string>(new PropertyDefinition("deviceIcon", "deviceIcon", DevicePropertyType.String));
-				_properties["model"] = (IPropertyValue)CreateProperty<string>(new PropertyDefinition("model", "model", DevicePropertyType.String));
-				_properties["outletCount"] = (IPropertyValue)CreateProperty<int>(new PropertyDefinition("outletCount", "outletCount", DevicePropertyType.Int32));
-				_properties["firmware"] = (IPropertyValue)CreateProperty<string>(new PropertyDefinition("firmware", "firmware", DevicePropertyType.String));
-				_properties["serviceTag"] = (IPropertyValue)CreateProperty<string>(new PropertyDefinition("serviceTag", "serviceTag", DevicePropertyType.String));
-				_properties["powerAmps"] = (IPropertyValue)CreateProperty<double>(new PropertyDefinition("powerAmps", "powerAmps", DevicePropertyType.Double));
-				_properties["powerWatts"] = (IPropertyValue)CreateProperty<int>(new PropertyDefinition("powerWatts", "powerWatts", DevicePropertyType.Int32));
-				_properties["powerVoltage"] = (IPropertyValue)CreateProperty<int>(new PropertyDefinition("powerVoltage", "powerVoltage", DevicePropertyType.Int32));
-				_properties["powerSafe"] = (IPropertyValue)CreateProperty<bool>(new PropertyDefinition("powerSafe", "powerSafe", DevicePropertyType.Boolean));
+				_properties["titleState"] = CreateProperty<string>(new PropertyDefinition("titleState", "titleState", DevicePropertyType.String));
+				_properties["deviceIcon"] = CreateProperty<string>(new PropertyDefinition("deviceIcon", "deviceIcon", DevicePropertyType.String));
+				_properties["model"] = CreateProperty<string>(new PropertyDefinition("model", "model", DevicePropertyType.String));
+				_properties["outletCount"] = CreateProperty<int>(new PropertyDefinition("outletCount", "outletCount", DevicePropertyType.Int32));
+				_properties["firmware"] = CreateProperty<string>(new PropertyDefinition("firmware", "firmware", DevicePropertyType.String));
+				_properties["serviceTag"] = CreateProperty<string>(new PropertyDefinition("serviceTag", "serviceTag", DevicePropertyType.String));
+				_properties["powerAmps"] = CreateProperty<double>(new PropertyDefinition("powerAmps", "powerAmps", DevicePropertyType.Double));
+				_properties["powerWatts"] = CreateProperty<int>(new PropertyDefinition("powerWatts", "powerWatts", DevicePropertyType.Int32));
+				_properties["powerVoltage"] = CreateProperty<int>(new PropertyDefinition("powerVoltage", "powerVoltage", DevicePropertyType.Int32));
+				_properties["powerSafe"] = CreateProperty<bool>(new PropertyDefinition("powerSafe", "powerSafe", DevicePropertyType.Boolean));
 
-				((PropertyValue<string>)(object)_properties["titleState"]).Value = "Online";
-				((PropertyValue<string>)(object)_properties["deviceIcon"]).Value = "icGenericDeviceOff";
-				((PropertyValue<string>)(object)_properties["model"]).Value = Status.Model;
-				((PropertyValue<string>)(object)_properties["firmware"]).Value = Status.Firmware;
-				((PropertyValue<int>)(object)_properties["outletCount"]).Value = Status.OutletCount;
-				((PropertyValue<string>)(object)_properties["serviceTag"]).Value = Status.ServiceTag;
-				((PropertyValue<double>)(object)_properties["powerAmps"]).Value = Status.PowerAmps;
-				((PropertyValue<int>)(object)_properties["powerWatts"]).Value = Status.PowerWatts;
-				((PropertyValue<int>)(object)_properties["powerVoltage"]).Value = Status.PowerVoltage;
-				((PropertyValue<bool>)(object)_properties["powerSafe"]).Value = Status.PowerSafe;
+				((PropertyValue<string>)_properties["titleState"]).Value = "Online";
+				((PropertyValue<string>)_properties["deviceIcon"]).Value = "icGenericDeviceOff";
+				((PropertyValue<string>)_properties["model"]).Value = Status.Model;
+				((PropertyValue<string>)_properties["firmware"]).Value = Status.Firmware;
+				((PropertyValue<int>)_properties["outletCount"]).Value = Status.OutletCount;
+				((PropertyValue<string>)_properties["serviceTag"]).Value = Status.ServiceTag;
+				((PropertyValue<double>)_properties["powerAmps"]).Value = Status.PowerAmps;
+				((PropertyValue<int>)_properties["powerWatts"]).Value = Status.PowerWatts;
+				((PropertyValue<int>)_properties["powerVoltage"]).Value = Status.PowerVoltage;
+				((PropertyValue<bool>)_properties["powerSafe"]).Value = Status.PowerSafe;
 
 				// Publishes all initial values to the panels in one batch.
 				Commit();
@@ -97,10 +97,10 @@ namespace Alsazo.Paired.Information
 				// property writes below throw and are caught; Status is then left null.
 				Status = JsonConvert.DeserializeObject<DriverState>(currentState);
 
-				((PropertyValue<double>)(object)_properties["powerAmps"]).Value = Status.PowerAmps;
-				((PropertyValue<int>)(object)_properties["powerWatts"]).Value = Status.PowerWatts;
-				((PropertyValue<int>)(object)_properties["powerVoltage"]).Value = Status.PowerVoltage;
-				((PropertyValue<bool>)(object)_properties["powerSafe"]).Value = Status.PowerSafe;
+				((PropertyValue<double>)_properties["powerAmps"]).Value = Status.PowerAmps;
+				((PropertyValue<int>)_properties["powerWatts"]).Value = Status.PowerWatts;
+				((PropertyValue<int>)_properties["powerVoltage"]).Value = Status.PowerVoltage;
+				((PropertyValue<bool>)_properties["powerSafe"]).Value = Status.PowerSafe;
 
 				// Commit pushes the changed values to the panels; values set without it are not
 				// published.
@@ -141,7 +141,7 @@ namespace Alsazo.Paired.Information
 		/// <summary>
 		/// Every command is accepted and reported as success with no effect.
 		/// </summary>
-		protected override Crestron.RAD.Common.Interfaces.ExtensionDevice.IOperationResult DoCommand(string Command, string[] parameters)
+		protected override IOperationResult DoCommand(string Command, string[] parameters)
 		{
 			if (EnableLogging)
 			Log(string.Format("DO: {0}", Command));
@@ -153,7 +153,7 @@ namespace Alsazo.Paired.Information
 		/// Panel writes are acknowledged but ignored; all values come from the driver's status
 		/// data.
 		/// </summary>
-		protected override Crestron.RAD.Common.Interfaces.ExtensionDevice.IOperationResult SetDriverPropertyValue<T>(string propertyKey, T value)
+		protected override IOperationResult SetDriverPropertyValue<T>(string propertyKey, T value)
 		{
 			if ( EnableLogging )
 			{
@@ -163,7 +163,7 @@ namespace Alsazo.Paired.Information
 			return new OperationResult(OperationResultCode.Success);
 		}
 
-		protected override Crestron.RAD.Common.Interfaces.ExtensionDevice.IOperationResult SetDriverPropertyValue<T>(string objectId, string propertyKey, T value)
+		protected override IOperationResult SetDriverPropertyValue<T>(string objectId, string propertyKey, T value)
 		{
 			if ( EnableLogging )
 			{

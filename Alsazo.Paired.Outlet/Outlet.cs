@@ -83,10 +83,10 @@ namespace Alsazo.Paired.Outlet
                 // Staggered start: outlet N first polls after (N+1) poll times, so with 250 ms
                 // outlet 0 starts at 250, outlet 2 at 750, and no two outlets ask the strip at the
                 // same moment.
-                int startTime = _time + ((int)_time * _outletNumber);
+                int startTime = _time + (_time * _outletNumber);
                 // The period is one slot per outlet plus one, so with 250 ms and 4 outlets each
                 // outlet polls every 1250 ms and the slots stay apart after the first round.
-                int totalTime = (int)_time * (totalOutlets + 1);
+                int totalTime = _time * (totalOutlets + 1);
                 
                 if(EnableLogging) { Log(string.Format("Outlet Constructor: id:{0} powered:{1} startTime:{2} totalTime:{3} polltime:{4}", _id, _powered, startTime, totalTime, pollTime)); }
 
@@ -291,7 +291,7 @@ namespace Alsazo.Paired.Outlet
                 _time = pollTime >= 250 ? pollTime : 250;
 
                 // Same stagger and the same 250 ms floor as the constructor.
-                int time = _time + ((int)_time * outletNumer);
+                int time = _time + (_time * outletNumer);
                 int totalTime = _time * (totalOutlets + 1);
 
                 // The timer only exists when the outlet was built with power monitoring, so on

@@ -193,8 +193,8 @@ namespace Alsazo.TCP
             {
                 PollTime = attributeValue;
 
-                var d = (int)attributeValue + ((int)attributeValue / 2);
-                var p = attributeValue >= 250 ? attributeValue : (ushort)250;
+                var d = attributeValue + (attributeValue / 2);
+                var p = attributeValue >= 250 ? attributeValue : 250;
 
                 if (_powerStateTimer != null)
                     _powerStateTimer.Reset(d, p);
@@ -259,9 +259,7 @@ namespace Alsazo.TCP
                 case ("DiscoverDevicesResponse"):
                     // Needs OutletNames and OutletStates to be set already. A null names array
                     // throws in the foreach below.
-                    var names = Status.OutletNames;
-
-                    foreach (var name in names)
+                    foreach (var name in Status.OutletNames)
                     {
                         if (EnableLogging)
                             Log($"Outlet Name: {name}");
@@ -272,7 +270,7 @@ namespace Alsazo.TCP
 
                     Log($"Count: {Status.OutletCount}");
 
-                    GatewayDeviceFactory.Instance.DiscoverDevices(this.PollTime, powered, (int)Status.OutletCount, Status.OutletNames, Status.OutletStates);
+                    GatewayDeviceFactory.Instance.DiscoverDevices(this.PollTime, powered, Status.OutletCount, Status.OutletNames, Status.OutletStates);
 
                     AddOutletCommands(Status.OutletCount);
 
@@ -327,7 +325,7 @@ namespace Alsazo.TCP
                     // commands are added.
                     Int32.TryParse(param, out Status.OutletCount);
                     if (SupportPower.Contains(Status.Model))
-                        Status.PowerStates = new PowerState[(int)Status.OutletCount + 1];
+                        Status.PowerStates = new PowerState[Status.OutletCount + 1];
                     break;
 
                 case ("?OutletStatus"):
@@ -400,7 +398,7 @@ namespace Alsazo.TCP
 
                         Log($"KEY: {key}");
 
-                        _pairedDevices[string.Format("outlet_{0}", number)].UpdatePower(amps, watts, voltage);
+                        _pairedDevices[key].UpdatePower(amps, watts, voltage);
 
                     }
                     catch (Exception e)
