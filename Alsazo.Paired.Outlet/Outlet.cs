@@ -282,16 +282,16 @@ namespace Alsazo.Paired.Outlet
             }
         }
 
-        public void UpdateTimer(ushort pollTime, int outletNumer, int totalOutlets)
+        public void UpdateTimer(ushort pollTime, int outletNumber, int totalOutlets)
         {
-            if (EnableLogging) { Log(string.Format("UPD_TMR: No: {0} Tot: {1} Time: {2}", outletNumer, totalOutlets, pollTime)); }
+            if (EnableLogging) { Log(string.Format("UPD_TMR: No: {0} Tot: {1} Time: {2}", outletNumber, totalOutlets, pollTime)); }
 
             try
             {
                 _time = pollTime >= 250 ? pollTime : 250;
 
                 // Same stagger and the same 250 ms floor as the constructor.
-                int time = _time + (_time * outletNumer);
+                int time = _time + (_time * outletNumber);
                 int totalTime = _time * (totalOutlets + 1);
 
                 // The timer only exists when the outlet was built with power monitoring, so on

@@ -187,17 +187,17 @@ namespace Alsazo.TCP
 
             // The first tick is delayed by one and a half periods, then repeats every period. For
             // 20000 the first tick comes at 30000 ms, then every 20000. A ushort tops out at
-            // 65535, so d stays well inside int. Periods under 250 ms are raised to 250, as in the
-            // outlets, so a zero cannot stop the polling.
+            // 65535, so dueTime stays well inside int. Periods under 250 ms are raised to 250, as in
+            // the outlets, so a zero cannot stop the polling.
             if (attributeId == "pollTime")
             {
                 PollTime = attributeValue;
 
-                var d = attributeValue + (attributeValue / 2);
-                var p = attributeValue >= 250 ? attributeValue : 250;
+                var dueTime = attributeValue + (attributeValue / 2);
+                var period = attributeValue >= 250 ? attributeValue : 250;
 
                 if (_powerStateTimer != null)
-                    _powerStateTimer.Reset(d, p);
+                    _powerStateTimer.Reset(dueTime, period);
 
                 foreach (var pd in _pairedDevices)
                 {
@@ -566,8 +566,8 @@ namespace Alsazo.TCP
             try
             {
                 CommandSet cmd;
-                string key;
-                string command;
+                string text;
+                string name;
 
                 // Case-insensitive match. e.Id must be "outlet_N", since N is taken from after the
                 // first '_'. Only the exact text "True" switches on. For outlet_2 with "True" this
@@ -576,23 +576,23 @@ namespace Alsazo.TCP
                 switch (e.Command.ToLower())
                 {
                     case ("powerstate"):
-                        command = $"{e.Id}_{(e.Params == "True" ? "on" : "off")}";
-                        key = string.Format("!OutletSet={0},{1}", e.Id.Split('_')[1], (e.Params == "True" ? "ON" : "OFF"));
+                        name = $"{e.Id}_{(e.Params == "True" ? "on" : "off")}";
+                        text = string.Format("!OutletSet={0},{1}", e.Id.Split('_')[1], (e.Params == "True" ? "ON" : "OFF"));
                         break;
                     case ("reset"):
-                        command = string.Format("{0}_reset", e.Id);
-                        key = string.Format("!OutletSet={0},RESET", e.Id.Split('_')[1]);
+                        name = string.Format("{0}_reset", e.Id);
+                        text = string.Format("!OutletSet={0},RESET", e.Id.Split('_')[1]);
                         break;
                     case ("outletpowerstatus"):
-                        command = string.Format("{0}_powerstatus", e.Id);
-                        key = string.Format("?OutletPowerStatus={0}", e.Id.Split('_')[1]);
+                        name = string.Format("{0}_powerstatus", e.Id);
+                        text = string.Format("?OutletPowerStatus={0}", e.Id.Split('_')[1]);
                         break;
                     default:
                         Log($"Unhandled Command {e.Command}, skipping");
                         return;
                 }
 
-                cmd = new CommandSet(command, key, CommonCommandGroupType.Generic);
+                cmd = new CommandSet(name, text, CommonCommandGroupType.Generic);
 
                 Log($"OnSendCommand>SendCommand:  {cmd.Command} : {cmd.Parameters}");
 
@@ -646,13 +646,13 @@ namespace Alsazo.TCP
                 Log("adding custom commands");
                 for (var i = 1; i <= count; i++)
                 {
-                    var id1 = $"outlet_{i}_on";
-                    var id2 = $"outlet_{i}_off";
-                    var rst = $"outlet_{i}_reset";
+                    var onName = $"outlet_{i}_on";
+                    var offName = $"outlet_{i}_off";
+                    var resetName = $"outlet_{i}_reset";
 
-                    this.AddCustomCommand(id1, $"!OutletSet={i},ON", null);
-                    this.AddCustomCommand(id2, $"!OutletSet={i},OFF", null);
-                    this.AddCustomCommand(rst, $"!OutletSet={i},RESET", null);
+                    this.AddCustomCommand(onName, $"!OutletSet={i},ON", null);
+                    this.AddCustomCommand(offName, $"!OutletSet={i},OFF", null);
+                    this.AddCustomCommand(resetName, $"!OutletSet={i},RESET", null);
                 }
             }
             catch (Exception e)

@@ -24,7 +24,7 @@ namespace Alsazo.TCP
 		public bool Connected { get; private set; }
 
         #endregion
-        #region MyRegion
+        #region Initialize
 
         public void Initialize(IPAddress host, int port)
         {
@@ -34,7 +34,7 @@ namespace Alsazo.TCP
         #endregion
         #region ATransportDriver Methods
 
-        public override void SendMethod(string message, object[] paramaters)
+        public override void SendMethod(string message, object[] parameters)
         {
             // A DiscoverDevices request sends nothing new but still pushes out the next queued
             // command.

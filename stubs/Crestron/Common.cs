@@ -157,7 +157,7 @@ namespace Crestron.RAD.Common.Transports
             SendMethod(message, parameters);
         }
 
-        public abstract void SendMethod(string message, object[] paramaters);
+        public abstract void SendMethod(string message, object[] parameters);
         public abstract void Start();
         public abstract void Stop();
     }
