@@ -118,13 +118,13 @@ namespace Alsazo.Paired.Outlet
 
             if (!File.Exists(definitionFilePath))
             {
-                ErrorLog.Error(string.Format("ERROR:\u202FUi\u202FDefinition\u202Ffile\u202Fnot\u202Ffound.\u202FPath:\u202F{0}", definitionFilePath));
+                ErrorLog.Error(string.Format("ERROR: Ui Definition file not found. Path: {0}", definitionFilePath));
                 // Returning null leaves the outlet with no UI; the file must be in uiFolderPath
                 // under exactly this name.
                 return null;
             }
 
-            if (EnableLogging) { Log(string.Format("UI\u202FDefinition\u202Ffile\u202Ffound.\u202FPath:\u202F'{0}'", definitionFilePath)); }
+            if (EnableLogging) { Log(string.Format("UI Definition file found. Path: '{0}'", definitionFilePath)); }
 
             return File.ReadAllText(definitionFilePath, Encoding.UTF8);
         }
